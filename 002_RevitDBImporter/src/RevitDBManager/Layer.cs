@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace RevitDBImporter.RevitDBManager
+{
+    /// <summary>
+    /// Built by Newtonsoft.Json through the constructor; after that, only Type can change.
+    /// </summary>
+    public class Layer
+    {
+        private double thickness;
+        private string name;
+        private string link;
+        private string type;
+        private IList<Property> properties;
+
+        /// <summary>
+        /// The parameter order differs from the field order. JSON keys are matched by name, not by
+        /// position.
+        /// </summary>
+        public Layer(string name, double thickness, string link, string type, IList<Property> properties)
+        {
+            this.Thickness = thickness;
+            this.Name = name;
+            this.Link = link;
+            this.Type = type;
+            this.Properties = properties;
+        }
+
+        public double Thickness { get; }
+        public string Name { get; }
+        public string Link { get; }
+        public string Type { get; set; }
+        public IList<Property> Properties { get; }
+    }
+}
