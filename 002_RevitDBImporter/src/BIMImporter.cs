@@ -1,6 +1,5 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.IFC;
 using Autodesk.Revit.UI;
 using RevitDBImporter.Logger;
 using RevitDBImporter.RevitDBManager;
@@ -30,9 +29,13 @@ namespace RevitDBImporter
         private UIApplication uiApp;
 
         /// <summary>
-        /// Maps a placed model element to its type. Only Update uses it.
+        /// Maps a placed model element to its type. Only Update uses it. By default the type comes through
+        /// the element's type id.
         /// </summary>
-        protected abstract HostObjAttributes getElementType(Element element);
+        protected virtual HostObjAttributes getElementType(Element element)
+        {
+            return this.revitProject.GetElement(element.GetTypeId()) as HostObjAttributes;
+        }
 
         private bool importHasError = false;
 

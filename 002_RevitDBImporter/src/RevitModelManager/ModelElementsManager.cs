@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.IFC;
 using System;
 using System.Linq;
 
@@ -12,6 +11,11 @@ namespace RevitDBImporter.RevitModelManager
     /// </summary>
     public static class ModelElementsManager
     {
+        /// <summary>
+        /// The type parameter that holds the buildup's identifier at the supplier.
+        /// </summary>
+        public const string IdentifierParameterName = "Soldaro-Telviria UUID";
+
         /// <summary>
         /// Keeps only selected elements whose category has material quantities and whose type has
         /// the identifier set.
@@ -83,7 +87,7 @@ namespace RevitDBImporter.RevitModelManager
 
             try
             {
-                Parameter typeIdentifier = type.LookupParameter("Soldaro-Telviria UUID");
+                Parameter typeIdentifier = type.LookupParameter(ModelElementsManager.IdentifierParameterName);
 
                 if (typeIdentifier != null && typeIdentifier.HasValue)
                 {
