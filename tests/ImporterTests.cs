@@ -29,16 +29,17 @@ namespace BIMPlugin.Tests
             'layers': [ { 'name': 'Gipskarton', 'thickness': 12.5, 'type': 'Finish2', 'properties': [] } ] }";
 
         [Fact]
-        public void Import_MakesTypesWithLayersMaterialsAndParameters()
+        public void ImportCommand_MakesTypesWithLayersMaterialsAndParameters()
         {
             ExternalCommandData commandData = TestModel.NewProject();
 
+            TestModel.SaveBuildup("AW 01.json", WallBuildup);
+            TestModel.SaveBuildup("DE 01.json", CeilingBuildup);
+            string message = "";
+
             using (TestModel.DismissMessageBoxes())
             {
-                foreach (string path in new[] { TestModel.SaveBuildup("AW 01.json", WallBuildup), TestModel.SaveBuildup("DE 01.json", CeilingBuildup) })
-                {
-                    new BIMImporterManager(commandData, path).GetImporter().Import();
-                }
+                Assert.Equal(Result.Succeeded, new ImportBuildupCommand().Execute(commandData, ref message, new ElementSet()));
             }
 
             WallType wall = TestModel.Type<WallType>(commandData, "AW 01");
