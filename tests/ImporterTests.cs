@@ -7,6 +7,8 @@ using RevitDBImporter.RevitModelManager;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace BIMPlugin.Tests
@@ -54,6 +56,37 @@ namespace BIMPlugin.Tests
             Assert.Equal(new[] { "Gipskarton / 12.5 / Finish2" }, TestModel.Layers(ceiling));
             Assert.Equal("de-01", ceiling.LookupParameter("Soldaro-Telviria UUID").AsString());
             Assert.Empty(Directory.GetFiles(TestModel.Downloads));
+        }
+
+        [Fact]
+        public void UpdateCommand_GivesTheSelectedElementsTypeTheServicesBuildup()
+        {
+            ExternalCommandData commandData = ImportWall();
+            string serviceFolder = Path.Combine(TestModel.PerUserFolder, "service");
+            Directory.CreateDirectory(serviceFolder);
+            File.WriteAllText(Path.Combine(serviceFolder, "aw-01.json"), @"{ 'name': 'AW 01', 'type': 'wall',
+                'properties': [ { 'name': 'Soldaro-Telviria UUID', 'value': 'aw-01' }, { 'name': 'LastUpdated', 'value': '2026-12-10' } ],
+                'layers': [ { 'name': 'Holzfaserdämmung', 'thickness': 100, 'type': 'Insulation', 'properties': [] },
+                            { 'name': 'Beton', 'thickness': 180, 'type': 'Structure', 'properties': [] } ] }");
+            TcpListener freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            int port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+            BuildupService.Program.Start("http://127.0.0.1:" + port + "/", serviceFolder);
+            System.Environment.SetEnvironmentVariable("BUILDUP_SERVICE_URL", "http://127.0.0.1:" + port);
+            WallType wall = TestModel.Type<WallType>(commandData, "AW 01");
+            Element placed = commandData.Application.ActiveUIDocument.Document.PlaceInstance(wall, 20);
+            commandData.Application.ActiveUIDocument.Selection.SetElementIds(new List<ElementId> { placed.Id });
+            string message = "";
+
+            using (TestModel.DismissMessageBoxes())
+            {
+                Assert.Equal(Result.Succeeded, new UpdateBuildupCommand().Execute(commandData, ref message, new ElementSet()));
+            }
+
+            Assert.Equal(new[] { "Holzfaserdämmung / 100 / Insulation", "Beton / 180 / Structure" }, TestModel.Layers(wall));
+            Assert.Equal("2026-12-10", wall.LookupParameter("LastUpdated").AsString());
+            Assert.False(wall.LookupParameter("U-Wert").HasValue);
         }
 
         [Fact]

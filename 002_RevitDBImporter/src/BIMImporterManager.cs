@@ -3,6 +3,7 @@ using Autodesk.Revit.UI;
 using Newtonsoft.Json;
 using RevitDBImporter.Importer;
 using RevitDBImporter.RevitDBManager;
+using RevitDBImporter.RevitModelManager;
 using System;
 using System.IO;
 using System.Net;
@@ -55,8 +56,10 @@ namespace RevitDBImporter
             {
                 HostObjAttributes typeAsHostObjAttributes = revitProject.GetElement(revitElement.GetTypeId()) as HostObjAttributes;
 
-                string guid = "";
-                string url = $"https://beltariatestspace.azurewebsites.net/api/v1/getWallType?guid={guid}";
+                // The service's address may be set in BUILDUP_SERVICE_URL.
+                string guid = typeAsHostObjAttributes.LookupParameter(ModelElementsManager.IdentifierParameterName).AsString();
+                string serviceUrl = Environment.GetEnvironmentVariable("BUILDUP_SERVICE_URL") ?? "https://beltariatestspace.azurewebsites.net";
+                string url = $"{serviceUrl}/api/v1/getWallType?guid={guid}";
 
                 if (url != null)
                 {
@@ -122,16 +125,13 @@ namespace RevitDBImporter
 
             string resultFromServer = "";
 
-            // Each chunk is decoded on its own as ASCII, so every byte above 127 turns into '?'.
-            byte[] buf = new byte[1048];
-            int byteRead = 0;
-            while ((byteRead = responseStream.Read(buf, 0, buf.Length)) > 0)
+            // The whole response is decoded as UTF-8, so umlauts in names and values stay as they are.
+            using (StreamReader reader = new StreamReader(responseStream, Encoding.UTF8))
             {
-
-                Console.Write(Encoding.ASCII.GetString(buf, 0, byteRead));
-                resultFromServer += Encoding.ASCII.GetString(buf, 0, byteRead);
-
+                resultFromServer = reader.ReadToEnd();
             }
+
+            Console.Write(resultFromServer);
 
             return resultFromServer;
         }
