@@ -30,7 +30,7 @@ namespace CefSharpBrowser
         }
         public virtual bool OnBeforeBrowse(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
         {
-            return false;
+            return this.OnBeforeBrowse(browserControl, browser, frame, request, isRedirect);
         }
         public virtual CefReturnValue OnBeforeResourceLoad(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request, IRequestCallback callback)
         {
