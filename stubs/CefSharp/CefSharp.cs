@@ -9,9 +9,7 @@ namespace CefSharp
 {
     public enum CefReturnValue
     {
-        Cancel,
-        Continue,
-        ContinueAsync
+        Continue
     }
 
     public enum CefErrorCode
@@ -26,16 +24,12 @@ namespace CefSharp
 
     public enum CefTerminationStatus
     {
-        AbnormalTermination,
-        ProcessWasKilled,
-        ProcessCrashed
+        AbnormalTermination
     }
 
     public enum UrlRequestStatus
     {
-        Unknown,
-        Success,
-        Failed
+        Unknown
     }
 
     public interface IWebBrowser

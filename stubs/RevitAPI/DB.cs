@@ -132,7 +132,7 @@ namespace Autodesk.Revit.DB
         /// <summary>
         /// Stand-in only: the parameters that exist on the element and have been set, for listing.
         /// </summary>
-        public IEnumerable<Parameter> Parameters => this.values.Keys.ToList().Select(this.LookupParameter).Where(p => p != null && p.HasValue);
+        public IEnumerable<Parameter> Parameters => this.values.Keys.Select(this.LookupParameter).Where(p => p != null && p.HasValue);
 
         public virtual ElementId GetTypeId() => ElementId.InvalidElementId;
 

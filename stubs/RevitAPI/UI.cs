@@ -46,8 +46,7 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode
     {
-        Manual = 1,
-        ReadOnly = 2
+        Manual = 1
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -88,7 +87,6 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogResult
     {
-        None = 0,
         Ok = 1
     }
 
