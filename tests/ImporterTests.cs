@@ -56,6 +56,20 @@ namespace BIMPlugin.Tests
             Assert.Equal(new[] { "Gipskarton / 12.5 / Finish2" }, TestModel.Layers(ceiling));
             Assert.Equal("de-01", ceiling.LookupParameter("Soldaro-Telviria UUID").AsString());
             Assert.Empty(Directory.GetFiles(TestModel.Downloads));
+
+            // A wall of the ceiling's name, imported again through BIMFile, then updated by it, leaves the ceiling alone.
+            string sameNameWall = "{ 'name': 'DE 01', 'type': 'wall', 'properties': [], 'layers': [ { 'name': 'Ziegel', 'thickness': 175, 'properties': [] } ] }";
+
+            using (TestModel.DismissMessageBoxes())
+            {
+                new BIMImporterManager(commandData, TestModel.SaveBuildup("DE 01.json", sameNameWall)).GetImporter().Import();
+                new BIMFile(TestModel.SaveBuildup("DE 01.json", sameNameWall.Replace("175", "240"))).Import(commandData);
+                Assert.Equal(new[] { "Ziegel / 240 / Structure" }, TestModel.Layers(TestModel.Type<WallType>(commandData, "DE 01")));
+                new BIMFile(TestModel.SaveBuildup("DE 01.json", sameNameWall.Replace("175", "300"))).Update(commandData, TestModel.Type<WallType>(commandData, "DE 01"));
+            }
+
+            Assert.Equal(new[] { "Ziegel / 300 / Structure" }, TestModel.Layers(TestModel.Type<WallType>(commandData, "DE 01")));
+            Assert.Equal(new[] { "Gipskarton / 12.5 / Finish2" }, TestModel.Layers(ceiling));
         }
 
         [Fact]

@@ -30,12 +30,14 @@ namespace RevitDBImporter
         /// </summary>
         public void Import(ExternalCommandData commandData)
         {
+            this.importer = new BIMImporterManager(commandData, this.buildupToImport).GetImporter();
             this.importer.Import();
             this.DeleteBIMFile();
         }
 
         public void Update(ExternalCommandData commandData, HostObjAttributes typeAsHostObjAttributes)
         {
+            this.importer = new BIMImporterManager(commandData, this.buildupToImport).GetImporter();
             this.importer.Update(typeAsHostObjAttributes);
         }
 

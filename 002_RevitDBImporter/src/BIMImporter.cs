@@ -112,9 +112,10 @@ namespace RevitDBImporter
                     {
                         this.UpdateMaterials(this.revitProject, buildupToImport.Layers);
 
-                        // The element must be an instance of the subclass's class (Wall, Floor,
-                        // RoofBase); anything else fails in the cast there.
-                        HostObjAttributes newElementType = this.getElementType(elementToUpdate);
+                        // A type (as BIMFile hands it) is updated itself. Otherwise the element must be an
+                        // instance of the subclass's class (Wall, Floor, RoofBase); anything else fails in
+                        // the cast there.
+                        HostObjAttributes newElementType = elementToUpdate as HostObjAttributes ?? this.getElementType(elementToUpdate);
                         this.UnsetParameters(newElementType);
 
                         CompoundStructure compoundStructure = this.CreateNewCompoundStructure(newElementType);
@@ -202,14 +203,14 @@ namespace RevitDBImporter
         }
 
         /// <summary>
-        /// Searches host object types of every category, so a same-named type of another category
-        /// can be returned.
+        /// Searches only types of this importer's class, as typeExists does, so a same-named type of
+        /// another category is left alone.
         /// </summary>
         protected virtual HostObjAttributes getExistingElementTypeByName(string name)
         {
             FilteredElementCollector collector = new FilteredElementCollector(revitProject);
 
-            collector.OfClass(typeof(HostObjAttributes));
+            collector.OfClass(this.ElementType);
 
             List<Element> lol = collector.ToList<Element>();
 

@@ -39,6 +39,15 @@ namespace RevitDBImporter
         }
 
         /// <summary>
+        /// For a buildup that has already been read, as BIMFile holds it.
+        /// </summary>
+        public BIMImporterManager(ExternalCommandData commandData, Buildup buildup)
+        {
+            this.commandData = commandData;
+            this.buildup = buildup;
+        }
+
+        /// <summary>
         /// Only a HostObjAttributes type triggers the download. For any other element, buildup
         /// stays null and GetImporter returns null.
         /// </summary>
