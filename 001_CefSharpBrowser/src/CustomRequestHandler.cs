@@ -30,7 +30,16 @@ namespace CefSharpBrowser
         }
         public virtual bool OnBeforeBrowse(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
         {
-            return this.OnBeforeBrowse(browserControl, browser, frame, request, isRedirect);
+            try
+            {
+                return this.OnBeforeBrowse(browserControl, browser, frame, request, isRedirect);
+            }
+            catch (WebException e)
+            {
+                // The server is not reached or answers with an error: the user is told, and the link is not opened.
+                System.Windows.MessageBox.Show("Die Daten konnten nicht an den Server gesendet werden: " + e.Message);
+                return true;
+            }
         }
         public virtual CefReturnValue OnBeforeResourceLoad(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request, IRequestCallback callback)
         {
@@ -110,7 +119,7 @@ namespace CefSharpBrowser
                 fileToBeSavedPath = fileToBeSavedPath + selectedUri.Segments[selectedUri.Segments.Length - 1];
                 WebClient client = new WebClient();
                 client.DownloadDataCompleted += client_DownloadDataCompleted;
-                client.DownloadDataAsync(selectedUri);
+                client.DownloadDataAsync(selectedUri, fileToBeSavedPath);
                 return true;
             }
             else if (selectedUri.Segments[selectedUri.Segments.Length - 1].EndsWith("calc.txt"))
@@ -205,7 +214,16 @@ namespace CefSharpBrowser
 
         private void client_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
-            System.IO.File.WriteAllBytes(fileToBeSavedPath, e.Result);
+            (sender as WebClient).Dispose();
+
+            if (e.Error != null)
+            {
+                System.Windows.MessageBox.Show("Die Systemvariante konnte nicht heruntergeladen werden: " + e.Error.Message);
+                return;
+            }
+
+            // Each download carries its own path, so a second one started meanwhile does not change it.
+            System.IO.File.WriteAllBytes((string)e.UserState, e.Result);
             System.Windows.MessageBox.Show("Systemvariante erfolgreich gespeichert! " + "\n \n" + "Laden Sie die Systemvariante mit einem Klick auf das " + "\n" + "Upload-Icon in der Buttonleiste des Soldaro Telviria BIM-Plugins " + "\n" + "im CAD-System in ihr Project.");
         }
 
