@@ -159,7 +159,7 @@ namespace CefSharpBrowser
                     string elementAreaString = elementArea.ToString("0.00", CultureInfo.InvariantCulture);
                     url = @"https://bim-plugin.example/addCalculation/";
                     url = url + serverProjectId + @"/";
-                    url = url + elementName + @"/";
+                    url = url + Uri.EscapeDataString(elementName) + @"/";
                     url = url + elementAreaString + @"/";
                     url += @"revit";
                     webRequest = WebRequest.Create(url);
@@ -191,7 +191,7 @@ namespace CefSharpBrowser
                 {
                     url = @"https://bim-plugin.example/setProjectBuildup/";
                     url = url + serverProjectId + @"/";
-                    url = url + buildup.Name + @"/";
+                    url = url + Uri.EscapeDataString(buildup.Name) + @"/";
                     url += buildup.LastUpdated;
                     WebRequest webRequest = WebRequest.Create(url);
                     WebResponse webResponse = webRequest.GetResponse();
