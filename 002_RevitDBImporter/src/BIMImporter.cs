@@ -390,8 +390,8 @@ namespace RevitDBImporter
 
         protected bool ImportHasError { get; set; }
         protected Type ElementType => this.elementType;
-        protected Document RevitProject { get; }
-        protected Autodesk.Revit.ApplicationServices.Application App { get; }
-        protected UIApplication UIApp { get; }
+        protected Document RevitProject => this.revitProject;
+        protected Autodesk.Revit.ApplicationServices.Application App => this.app;
+        protected UIApplication UIApp => this.uiApp;
     }
 }
