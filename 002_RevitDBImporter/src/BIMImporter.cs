@@ -82,9 +82,10 @@ namespace RevitDBImporter
 
                             this.ImportDynamicParameters(newElementType, this.elementCategory);
 
-                            MessageBox.Show("Systemvariante " + buildupToImport.Name + " wurde erfolgreich importiert!");
-
-                            transaction.Commit();
+                            if (transaction.Commit() == TransactionStatus.Committed)
+                            {
+                                MessageBox.Show("Systemvariante " + buildupToImport.Name + " wurde erfolgreich importiert!");
+                            }
                         }
                         catch (Exception e)
                         {
@@ -135,8 +136,10 @@ namespace RevitDBImporter
                         }
                         else
                         {
-                            transaction.Commit();
-                            MessageBox.Show("Buildup " + buildupToImport.Name + " successfully updated!");
+                            if (transaction.Commit() == TransactionStatus.Committed)
+                            {
+                                MessageBox.Show("Buildup " + buildupToImport.Name + " successfully updated!");
+                            }
                         } 
                       
                     }

@@ -38,9 +38,10 @@ namespace RevitDBImporter.Importer
                     {
                         this.LoadFamily();
 
-                        MessageBox.Show("Systemvariante " + this.buildupToImport.Name + " wurde erfolgreich importiert!");
-
-                        transaction.Commit();
+                        if (transaction.Commit() == TransactionStatus.Committed)
+                        {
+                            MessageBox.Show("Systemvariante " + this.buildupToImport.Name + " wurde erfolgreich importiert!");
+                        }
                     }
                     catch (Exception e)
                     {
