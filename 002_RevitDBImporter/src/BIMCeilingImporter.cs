@@ -27,10 +27,10 @@ namespace RevitDBImporter
 
             collector.OfClass(this.ElementType);
 
-            List<Element> lol = collector.ToList<Element>();
+            List<Element> elements = collector.ToList<Element>();
             HostObjAttributes exitingElementType = null;
 
-            foreach (Element el in lol)
+            foreach (Element el in elements)
             {
                 if (el.GetType() == this.ElementType && (el as HostObjAttributes).GetCompoundStructure() != null)
                 {

@@ -162,9 +162,9 @@ namespace RevitDBImporter
 
             collector.OfClass(this.ElementType);
 
-            List<Element> lol = collector.ToList<Element>();
+            List<Element> elements = collector.ToList<Element>();
 
-            foreach (Element el in lol)
+            foreach (Element el in elements)
             {
                 if (el.Name == name)
                     return true;
@@ -183,11 +183,11 @@ namespace RevitDBImporter
 
             collector.OfClass(this.ElementType);
 
-            List<Element> lol = collector.ToList<Element>();
+            List<Element> elements = collector.ToList<Element>();
             HostObjAttributes exitingElementType = null;
             ElementId elementCategory = new ElementId(this.elementCategory);
 
-            foreach (Element el in lol)
+            foreach (Element el in elements)
             {
                 // Types whose GetCompoundStructure returns null have no layers, so they cannot
                 // serve as a template.
@@ -215,9 +215,9 @@ namespace RevitDBImporter
 
             collector.OfClass(this.ElementType);
 
-            List<Element> lol = collector.ToList<Element>();
+            List<Element> elements = collector.ToList<Element>();
 
-            foreach (Element el in lol)
+            foreach (Element el in elements)
             {
                 if (el.Name == name)
                     return el as HostObjAttributes;

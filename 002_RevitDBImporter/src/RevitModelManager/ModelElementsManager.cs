@@ -57,9 +57,9 @@ namespace RevitDBImporter.RevitModelManager
 
             FilteredElementCollector collector = new FilteredElementCollector(revitProject).WhereElementIsNotElementType();
 
-            List<Element> test2 = collector.ToList<Element>();
+            List<Element> elements = collector.ToList<Element>();
 
-            foreach (Element element in test2)
+            foreach (Element element in elements)
             {
                 if (element.Category != null && element.Category.HasMaterialQuantities)
                 {
