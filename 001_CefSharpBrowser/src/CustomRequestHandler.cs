@@ -201,9 +201,9 @@ namespace CefSharpBrowser
                 url = url + serverProjectId + @"/";
                 url += @"ready/";
                 url += @"2018-06-25";
-                WebRequest webRequest201 = WebRequest.Create(url);
-                WebResponse webresponse201 = webRequest201.GetResponse();
-                webresponse201.Close();
+                WebRequest readyRequest = WebRequest.Create(url);
+                WebResponse readyResponse = readyRequest.GetResponse();
+                readyResponse.Close();
                 return true;
             }
             else
