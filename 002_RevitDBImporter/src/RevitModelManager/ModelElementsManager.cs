@@ -110,9 +110,9 @@ namespace RevitDBImporter.RevitModelManager
         public static double GetElementArea(Element element, ExternalCommandData commandData)
         {
             Parameter areaParameter = element.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED);
-            var su = element.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).GetUnitTypeId();
+            ForgeTypeId areaUnit = areaParameter.GetUnitTypeId();
             double area = areaParameter.AsDouble();
-            area = UnitUtils.ConvertFromInternalUnits(area, su);
+            area = UnitUtils.ConvertFromInternalUnits(area, areaUnit);
             return area;
         }
     }
